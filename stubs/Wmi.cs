@@ -15,7 +15,7 @@ namespace System.Management
 
     public class ManagementScope
     {
-        private static readonly string[] Namespaces = { @"root\wmi" };
+        private const string MachineNamespace = @"root\wmi";
 
         /// <summary>
         /// The path is \\machine\namespace.
@@ -29,7 +29,7 @@ namespace System.Management
 
         public void Connect()
         {
-            if (Array.FindIndex(Namespaces, n => n.Equals(NameSpace, StringComparison.OrdinalIgnoreCase)) < 0)
+            if (!NameSpace.Equals(MachineNamespace, StringComparison.OrdinalIgnoreCase))
             {
                 throw new InvalidOperationException($"Invalid namespace {NameSpace}");
             }
