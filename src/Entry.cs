@@ -120,6 +120,7 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
 
         public override void Terminated()
         {
+            WmiEventWatcher.Stop();
             base.Terminated();
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using MIRIVO.Bg.BiosWmiEventHandler;
 using MIRIVO.Bg.CommonHelper;
@@ -86,7 +87,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WatcherLogsABadNamespaceAndHearsNothingAfterStop()
+        public void WatcherLogsABadNamespaceAndHearsNothingAfterStopOrTermination()
         {
             int heard = 0;
             var unknown = new WmiEventWatcherAsync((sender, e) => heard++, @"root\nowhere");
@@ -98,6 +99,10 @@ namespace Tests
             watcher.Stop();
             Bios.RaiseEvent(0x1A, 0);
             Assert.Equal(1, heard);
+
+            var terminated = new Entry(null);
+            terminated.Terminated();
+            Assert.Single(Regex.Matches(CaptureLog(() => Bios.RaiseEvent(0x1A, 0)), "WmiEventCallBack"));
         }
 
         [Fact]
