@@ -15,12 +15,7 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
         {
             NameSpace = nameSpace;
             NotificationQuery = notificationQuery;
-            if (wmiEventCallback != null)
-            {
-                // Wrapping in a new delegate stores only the Invoke target, so later changes to
-                // the caller's delegate variable do not affect this watcher.
-                WmiEventCallback = new WmiEventProc(wmiEventCallback.Invoke);
-            }
+            WmiEventCallback = wmiEventCallback;
         }
 
         public string NameSpace { get; private set; }
@@ -53,14 +48,14 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
                     };
                     Scope = new ManagementScope(path, options);
                 }
-                else { Scope = new ManagementScope(path, (ConnectionOptions)null); }
+                else { Scope = new ManagementScope(path, null); }
                 // Connect runs before the watcher is created so a bad namespace fails here, is
                 // logged, and leaves the watcher unstarted.
                 Scope.Connect();
                 Watcher = new ManagementEventWatcher(Scope, new EventQuery(NotificationQuery));
                 // The handler is attached before Start so no event arriving right after start is
                 // missed.
-                Watcher.EventArrived += new EventArrivedEventHandler(WmiEventHandler);
+                Watcher.EventArrived += WmiEventHandler;
                 Watcher.Start();
             }
             catch (Exception e)
