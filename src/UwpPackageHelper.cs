@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using MIRIVO.Cross.Logging;
 using Windows.ApplicationModel;
+using Windows.Management.Deployment;
 
 namespace MIRIVO.Bg.BiosWmiEventHandler
 {
@@ -12,8 +15,7 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
             // Passing an empty user security identifier to FindPackagesForUser asks for the
             // packages of the user this process runs as. ToArray takes a snapshot so callers can
             // enumerate it more than once.
-            var uwps = new Windows.Management.Deployment.PackageManager().FindPackagesForUser(string.Empty).ToArray();
-            return uwps;
+            return new PackageManager().FindPackagesForUser(string.Empty).ToArray();
         }
 
         public static bool IsInstalled(string packageFamilyName)
@@ -40,17 +42,17 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
             {
                 if (uwp.Id.FamilyName.Contains(packageFamilyName))
                 {
-                    MIRIVO.Cross.Logging.BgLoggingHelper.Log($"uwp.Id.FamilyName.Contains {packageFamilyName}");
+                    BgLoggingHelper.Log($"uwp.Id.FamilyName.Contains {packageFamilyName}");
                     // The WinRT async call runs on a thread-pool task and is waited on
                     // synchronously, so the caller blocks until the entry list arrives.
-                    var getAppListEntriesTask = System.Threading.Tasks.Task.Run(async () =>
+                    var getAppListEntriesTask = Task.Run(async () =>
                     {
                         return await uwp.GetAppListEntriesAsync();
                     });
                     getAppListEntriesTask.Wait();
 
                     var appListEntries = getAppListEntriesTask.Result.ToArray();
-                    MIRIVO.Cross.Logging.BgLoggingHelper.Log($"appListEntries.First.DisplayInfo {appListEntries.FirstOrDefault()?.DisplayInfo.DisplayName}");
+                    BgLoggingHelper.Log($"appListEntries.First.DisplayInfo {appListEntries.FirstOrDefault()?.DisplayInfo.DisplayName}");
                     // A package with no app list entries ends the search and returns false, even
                     // if a later package would also match.
                     if (appListEntries.Length == 0)
@@ -58,7 +60,7 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
                         break;
                     }
 
-                    System.Threading.Tasks.Task<bool> launchTask = System.Threading.Tasks.Task.Run(async () =>
+                    Task<bool> launchTask = Task.Run(async () =>
                     {
                         // Only the first app list entry is launched; the method returns on the
                         // first matching package.
@@ -66,7 +68,7 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
                     });
                     launchTask.Wait();
 
-                    MIRIVO.Cross.Logging.BgLoggingHelper.Log($"launchTask.Result {launchTask.Result}");
+                    BgLoggingHelper.Log($"launchTask.Result {launchTask.Result}");
                     return launchTask.Result;
                 }
             }
