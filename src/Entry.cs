@@ -18,7 +18,6 @@ namespace MIRIVO.Bg.BiosWmiEventHandler
 
         private static WmiEventWatcherAsync WmiEventWatcher { get; set; }
 
-        // constructor
         public Entry(object initObj) : base(initObj)
         {
             BgLoggingHelper.Log($"MIRIVO.Bg.BiosWmiEventHandler loading", LoggingLevel.Important);
